@@ -1,0 +1,14 @@
+using SyviZa.Data;
+
+namespace SyviZa.Lessons.Data
+{
+    /// <summary>
+    /// Data is null when the lesson is not returned.
+    /// </summary>
+    public struct GetLessonResponse {
+        public ResponseLesson? Data { get; set; }
+        public bool Success { get; set; }
+        public string Message { get; set; }
+        public ValidationError[] Errors { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using SyviZa.Data;
+
+namespace SyviZa.Lessons.Data
+{
+    public struct GetLessonResponse
+    {
+        /// <summary>
+        /// Null when the lesson was not returned, so check Success first.
+        /// </summary>
+        public ResponseLesson? Data { get; set; }
+        public bool Success { get; set; }
+        public string Message { get; set; }
+        public ValidationError[] Errors { get; set; }
+    }
+}
