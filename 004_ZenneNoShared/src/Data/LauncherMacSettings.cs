@@ -1,5 +1,3 @@
-using Edify.Schemas.Enums;
-using Edify.Schemas.Versions;
 using Microsoft.Win32;
 using ZenneNo.Shared.Versions;
 using System;
@@ -76,6 +74,12 @@ namespace ZenneNo.Shared.Data
         {
             // Only checks the key is present, not that the token in it is still valid.
             return GetSettingsPlist().ContainsKey(UserToken);
+        }
+
+        public string GetUserToken()
+        {
+            // Null when no sign-in data is stored, as the Windows registry read gives.
+            return AccessTokenExists() ? ((NSString)GetSettingsPlist()[UserToken]).Content : null;
         }
 
         public string GetUserRefreshToken()

@@ -1,6 +1,4 @@
 using System;
-using Edify.Schemas.Enums;
-using Edify.Schemas.Versions;
 using Microsoft.Win32;
 using ZenneNo.Shared.Versions;
 using System.Runtime.InteropServices;

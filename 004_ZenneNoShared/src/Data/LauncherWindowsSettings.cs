@@ -1,5 +1,3 @@
-using Edify.Schemas.Enums;
-using Edify.Schemas.Versions;
 using Microsoft.Win32;
 using ZenneNo.Shared.Versions;
 using System;

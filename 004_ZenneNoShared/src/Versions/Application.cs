@@ -1,4 +1,3 @@
-using Edify.Schemas.Enums;
 using System;
 
 namespace ZenneNo.Shared.Versions

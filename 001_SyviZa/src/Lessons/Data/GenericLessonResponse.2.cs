@@ -5,11 +5,7 @@ namespace SyviZa.Lessons.Data
     /// <summary>
     /// Envelope whose payload is a plain string, used by update and delete.
     /// </summary>
-    public struct GenericLessonResponse
+    public partial struct GenericLessonResponse
     {
-        public string Data { get; set; }
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public ValidationError[] Errors { get; set; }
     }
 }

@@ -2,7 +2,7 @@ using SyviZa.Data;
 
 namespace SyviZa.Lessons.Data
 {
-    public struct GenericLessonResponse
+    public partial struct GenericLessonResponse
     {
         /// <summary>
         /// Only a string comes back here, not a lesson record.

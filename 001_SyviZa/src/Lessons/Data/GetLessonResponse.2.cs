@@ -5,10 +5,6 @@ namespace SyviZa.Lessons.Data
     /// <summary>
     /// Data is null when the lesson is not returned.
     /// </summary>
-    public struct GetLessonResponse {
-        public ResponseLesson? Data { get; set; }
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public ValidationError[] Errors { get; set; }
+    public partial struct GetLessonResponse {
     }
 }

@@ -2,7 +2,7 @@ using SyviZa.Data;
 
 namespace SyviZa.Lessons.Data
 {
-    public struct GetLessonResponse
+    public partial struct GetLessonResponse
     {
         /// <summary>
         /// Null when the lesson was not returned, so check Success first.

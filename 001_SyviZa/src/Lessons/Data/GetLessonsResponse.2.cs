@@ -5,10 +5,6 @@ namespace SyviZa.Lessons.Data {
     /// <summary>
     /// Each element may be null, so check every entry.
     /// </summary>
-    public struct GetLessonsResponse {
-        public GetLessonsResponseLesson?[] Data { get; set; }
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public ValidationError[] Errors { get; set; }
+    public partial struct GetLessonsResponse {
     }
 }

@@ -2,7 +2,7 @@ using SyviZa.Data;
 
 namespace SyviZa.Lessons.Data
 {
-    public struct GetLessonsResponse
+    public partial struct GetLessonsResponse
     {
         /// <summary>
         /// The array itself may be null on failure, and its elements are nullable.

@@ -5,7 +5,7 @@ namespace SyviZa.Lessons.Data
     /// <summary>
     /// Thumbnails and Attachments come back as URIs, while uploads send them as strings.
     /// </summary>
-    public struct ResponseLesson
+    public partial struct ResponseLesson
     {
         public Guid ShareId { get; set; }
         public string Name { get; set; }

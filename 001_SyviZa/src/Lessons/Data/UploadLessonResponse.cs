@@ -3,7 +3,7 @@ using System;
 
 namespace SyviZa.Lessons.Data
 {
-    public struct UploadLessonResponse
+    public partial struct UploadLessonResponse
     {
         public UploadResponseLessonData? Data { get; set; }
         public bool Success { get; set; }
