@@ -1,7 +1,10 @@
 // The libraries' calls as the launcher makes them, against the stand-in server:
 //   dotnet run --project example -- http://127.0.0.1:5080 [email] [password]
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using Newtonsoft.Json;
 using Edify.Localisation;
 using SyviZa.Data;
 using SyviZa.Events;
@@ -9,6 +12,8 @@ using SyviZa.Events.Data;
 using SyviZa.Lessons;
 using SyviZa.Lessons.Data;
 using SyviZa.Users;
+using ZenneNo.Shared;
+using ZenneNo.Shared.Archive;
 
 string url = args.Length > 0 ? args[0] : "http://127.0.0.1:5080";
 string email = args.Length > 1 ? args[1] : "teacher@school.example";
@@ -45,5 +50,19 @@ Console.WriteLine($"event deleted: {(await events.DeleteEventAsync(ev.EventId.To
 
 var localisation = new LocalisationController { CloudLocation = url + "/files/localisation" };
 await localisation.DownloadAndDeserialise("localisation-en-GB.json");
-Console.WriteLine($"localisation: {localisation.ReturnTranslationCount()} keys in {localisation.DownloadLocation}");
+Console.WriteLine($"localisation: {localisation.ReturnTranslationCount()} keys in {localisation.DownloadLocation}, General_OK = {localisation.ReturnLocalisationValues("General_OK")?.value}");
+
+// A lesson file: its session data is written and read back as the launcher does.
+string lessonFile = Path.Combine(Path.GetTempPath(), $"example.{SessionArchive.Extension}");
+File.Delete(lessonFile);
+ZipFile.Open(lessonFile, ZipArchiveMode.Create).Dispose();
+var archive = new SessionArchive(lessonFile);
+await archive.LoadAsync();
+await archive.AddJson(JsonConvert.SerializeObject(new SessionData { SessionInfo = new SessionInfo { ID = Guid.NewGuid().ToString(), Title = "Example lesson" } }), SessionArchive.SessionData_Path);
+using (var reader = new StreamReader(archive.GetFileStream(SessionArchive.SessionData_Path)))
+{
+    var sessionData = JsonConvert.DeserializeObject<SessionData>((string)new JsonSerializer().Deserialize(reader, typeof(string)));
+    Console.WriteLine($"session archive {lessonFile}: {sessionData.SessionInfo.Title} ({sessionData.SessionInfo.ID})");
+}
+archive.Close();
 return 0;

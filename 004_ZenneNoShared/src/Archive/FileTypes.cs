@@ -25,5 +25,7 @@ namespace ZenneNo.Shared.Archive
         Portals,
         Gallery,
         ZoneMetaData,
+        AssetBundle,
+        EnvironmentVolume,
     }
 }
