@@ -32,7 +32,7 @@ namespace ZenneNo
         /// <param name="pathOfUploadFile">Full path of the file to upload</param>
         /// <param name="progressHandler">Handler to monitor the upload progress. It is updated progess/Length/1</param>
         /// <returns>Response from the server</returns>
-        public async Task<AzureResponse> UploadFile(Uri baseUrl, string fileToken, string filename, string pathOfUploadFile, Action<float> progressHandler )
+        public async Task<AzureResponse> UploadFile(Uri baseUrl, string fileToken, string filename, string pathOfUploadFile, Action<float> progressHandler = null)
         {
             AzureResponse response = CacheRequiredProperties(baseUrl, fileToken, filename);
             if (!response.Success)
@@ -61,16 +61,16 @@ namespace ZenneNo
         /// Downloads the file to the temporary folder.
         /// </summary>
         /// <param name="filename">Filename of the file to download</param>
-        /// <param name="localFileName">Filename used in the local system. This is needed as the avatar server returns some other filename</param>
+        /// <param name="localFileNameLocation">Filename used in the local system. This is needed as the avatar server returns some other filename</param>
         /// <param name="progressHandler">Handler to monitor the download progress</param>
         /// <returns>Response from the server</returns>
-        public async Task<AzureResponse> DownloadFile(Uri baseUrl, string fileToken, string filename, string localFileName, Action<float> progressHandler)
+        public async Task<AzureResponse> DownloadFile(Uri baseUrl, string fileToken, string filename, string localFileNameLocation, Action<float> progressHandler = null)
         {
             AzureResponse response = CacheRequiredProperties(baseUrl, fileToken, filename);
             if (!response.Success)
                 return response;
 
-            return await Download(localFileName, progressHandler);
+            return await Download(localFileNameLocation, progressHandler);
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using ZenneNo.Behaviours;
 using ZenneNo.Localisation;
 using ZenneNo.Logger;
 using ZenneNo.Properties;
@@ -29,7 +30,7 @@ using Application = ZenneNo.Shared.Versions.Application;
 
 namespace ZenneNo
 {
-    public class Data : INotifyPropertyChanged
+    public partial class Data : INotifyPropertyChanged
     {
         #region IDs
 
@@ -1834,7 +1835,7 @@ namespace ZenneNo
             PopupRequest(description, buttonCommand, cancelCommand);
         }
 
-        public void ShowPopup(string description, ICommand buttonCommand)
+        public void ShowPopup(string description, ICommand buttonCommand = null)
         {
             PopupRequestOneButton(description, buttonCommand);
         }
@@ -1843,12 +1844,12 @@ namespace ZenneNo
             PopupRequestRetry(description, buttonCommand, cancelCommand);
         }
 
-        public void ShowPopupCustomConfirmation(string description, string confirmationText, ICommand buttonCommand, ICommand cancelCommand)
+        public void ShowPopupCustomConfirmation(string description, string confirmationText, ICommand buttonCommand, ICommand cancelCommand = null)
         {
             PopupRequestCustomConfirmation(description, confirmationText, buttonCommand, cancelCommand);
         }
 
-        public void ShowPopupCustomConfirmationAndTitle(string title, string description, string confirmationText, ICommand buttonCommand, ICommand cancelCommand)
+        public void ShowPopupCustomConfirmationAndTitle(string title, string description, string confirmationText, ICommand buttonCommand, ICommand cancelCommand = null)
         {
             PopupRequestCustomConfirmationAndTitle(title, description, confirmationText, buttonCommand, cancelCommand);
         }
@@ -1867,7 +1868,7 @@ namespace ZenneNo
             EventParticipantsPopupHideRequest();
         }
 
-        public void ExitApp(object obj)
+        public void ExitApp(object obj = null)
         {
             m_Logger.Information($"{nameof(ExitApp)} - Launcher Exiting...");
             

@@ -40,6 +40,15 @@ namespace ZenneNo
         public ICommand ConfirmCommand { get; set; }
         public ICommand CancelCommand { get; set; }
 
+        /// <summary>
+        /// The description shown until a popup request replaces it.
+        /// </summary>
+        public string Text
+        {
+            get => DescriptionText.Text;
+            set => DescriptionText.Text = value;
+        }
+
         public GenericPopup()
         {
             InitializeComponent();

@@ -392,13 +392,13 @@ namespace ZenneNo
         /// <summary>
         /// Retrieves a list of lessons of the given lesson type.
         /// </summary>
-        public static async Task<GetLessonsResponse> GetLessonsAsync(GetLessonsQueries.LessonTypes lessonType = GetLessonsQueries.LessonTypes.None)
+        public static async Task<GetLessonsResponse> GetLessonsAsync(GetLessonsQueries.LessonTypes lessonType = GetLessonsQueries.LessonTypes.UserOnly)
         {
             try
             {
                 GetLessonsQueries queries = new GetLessonsQueries();
                 queries.LessonType = lessonType;
-                // Sort order is always ascending. The default type None is passed to the API as
+                // Sort order is always ascending. The default type UserOnly is passed to the API as
                 // given.
                 queries.SortBy = "ascending";
 
@@ -426,7 +426,7 @@ namespace ZenneNo
         /// </summary>
         public static async Task<GetLessonsResponse> GetOwnLessonsAsync()
         {
-            var getLessonsResponse = await GetLessonsAsync(GetLessonsQueries.LessonTypes.Own);
+            var getLessonsResponse = await GetLessonsAsync(GetLessonsQueries.LessonTypes.UserOnly);
 
             // The upload count changes only on success, and null Data counts as zero. On failure
             // the previous count stays and OnOwnLessonsFetched is not raised.

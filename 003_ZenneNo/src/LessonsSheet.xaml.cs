@@ -1,5 +1,4 @@
 using ZenneNo.Shared;
-using ZenneNo.Sheets;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -5,29 +5,21 @@ namespace ZenneNo
 {
 	public partial class MainWindow : Window
 	{
-		public MainWindow()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
-		/// Hidden keeps layout space, and both pages share one grid cell, so one page simply covers
-		/// the other.
+		/// Sign-in lives in the landing window, which replaces this one.
 		/// </summary>
 		public void ShowLoginPage()
 		{
-			LoginPage.Visibility = Visibility.Visible;
-			MainPage.Visibility = Visibility.Hidden;
+			Data.OpenLandingWindow(this);
 		}
 
 		public void ShowMainPage()
 		{
-			LoginPage.Visibility = Visibility.Hidden;
 			MainPage.Visibility = Visibility.Visible;
 		}
 
         /// <summary>
-        /// Starts on the main page; the login page stays hidden until ShowLoginPage is called.
+        /// Starts on the main page; ShowLoginPage leaves it for the landing window.
         /// </summary>
         private void MainWindow_OnInitialized(object sender, EventArgs e)
         {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using EdifyLocalisation;
+using Edify.Localisation;
 using ZenneNo.Logger;
 using Serilog;
 

@@ -6,37 +6,14 @@ using System.IO;
 
 namespace ZenneNo
 {
-	public class Project
+	public partial class Project
 	{
 		public string Title { get; set; }
 		public string Description { get; set; }
 		public string Name { get; set; }
 		public string Filename { get; set; }
 		public DateTime CreationDate { get; set; }
-		public int NumAttachments { get; set;  }
-		public ICommand RunCommand { get; set; }
 		public ICommand DeleteCommand { get; set; }
-
-		public Project ()
-		{
-			RunCommand = new DelegateCommand(Run, CanRun);
-			DeleteCommand = new DelegateCommand(Delete, CanDelete);
-		}
-
-		public void Run (object param)
-		{
-			// Passes the file name without extension, not the full path. It is quoted so that
-			// names with spaces stay one argument.
-			Process.Start(Data.Instance.FindTeachingAppExecutable(), string.Format("\"{0}\"", Name));
-		
-			Mouse.OverrideCursor = Cursors.Wait;
-			Thread.Sleep(10000);
-			Mouse.OverrideCursor = Cursors.Wait;
-
-			System.Windows.Application.Current.Shutdown();
-		}
-
-		public bool CanRun (object param) => true;
 
 		public void Delete (object param)
 		{

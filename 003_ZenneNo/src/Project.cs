@@ -24,7 +24,7 @@ using Serilog;
 
 namespace ZenneNo
 {
-    public class Project : INotifyPropertyChanged, IMultiValueConverter, IComparable
+    public partial class Project : INotifyPropertyChanged, IMultiValueConverter, IComparable
     {
         #region Members
         private bool m_IsLoaded, m_IsFavourite, m_IsSelected, m_IsUploading, m_IsDownloading, m_IsRemoving, m_IsDownloadError, m_IsDownloadQueued, m_IsUploadError, m_IsLocallyAvailable, m_IsLoading;
@@ -767,7 +767,7 @@ namespace ZenneNo
             }
         }
 
-        private void Upload_UploadLessonMetadata(Lesson lessonToUpload)
+        private void Upload_UploadLessonMetadata(SyviZa.Lessons.Data.Lesson lessonToUpload)
         {
             m_Logger.Information("Upload_UploadLessonMetadata - Uploading Lesson " + Info.ID + " ...");
 
@@ -1492,13 +1492,13 @@ namespace ZenneNo
             RemoveFromProcessingList();
         }
 
-        private (Lesson lesson, bool success) ConstructUploadLesson()
+        private (SyviZa.Lessons.Data.Lesson lesson, bool success) ConstructUploadLesson()
         {
             // Users without an organisation always upload as public. Users with one keep their
             // current flag: false stays false, true stays true.
             Info.IsPublic = !Data.Instance.PlatformUser.HasOrganisation || Info.IsPublic;
 
-            Lesson apiLesson = new Lesson();
+            SyviZa.Lessons.Data.Lesson apiLesson = new SyviZa.Lessons.Data.Lesson();
 
             try
             {

@@ -10,6 +10,19 @@ namespace ZenneNo
 			Process.Start("http://www.vendor.example/" + url);
 		}
 
+		public static void LaunchProfilePage()
+		{
+			LaunchWebsite("profile");
+		}
+
+		/// <summary>
+		/// Inside namespace ZenneNo this name binds here rather than to ZenneNo.Shared.UrlHelper.
+		/// </summary>
+		public static bool IsConnectedToInternet()
+		{
+			return ZenneNo.Shared.UrlHelper.IsConnectedToInternet();
+		}
+
 		public static void LaunchUrl(string url)
 		{
 			// Opened with whatever the shell associates with the string.

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -21,6 +24,19 @@ namespace ZenneNo.Behaviours
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// Sorts the collection in place by its items' own order, raising a move for each item
+		/// that changes place.
+		/// </summary>
+		public static void Sort<T>(this ObservableCollection<T> collection) where T : IComparable
+		{
+			var sorted = collection.OrderBy(item => item).ToList();
+			for (int i = 0; i < sorted.Count; i++)
+			{
+				collection.Move(collection.IndexOf(sorted[i]), i);
+			}
 		}
 	}
 }
