@@ -1349,7 +1349,7 @@ namespace ZenneNo
                 return;
             }
 
-            MaxParticipants = Data.Instance.LicenceInfo.Policies.Events.MaxParticipants;
+            MaxParticipants = Data.Instance.LicenceInfo?.Policies?.Events?.MaxParticipants ?? 0;
             string participantsAdded = Localisation.LocalisationManager.Instance.Translate("Launcher_ParticipantsAdded");
 
             if (e == null)

@@ -709,11 +709,11 @@ namespace ZenneNo
 		private static AzureHandler m_AzureHandler;
 
 		/// <summary>
-		/// LicenceInfo and its Policies must be set. A missing Events policy counts as limited.
+		/// A missing licence, missing Policies or a missing Events policy count as limited.
 		/// </summary>
 		private static bool NoLimitOnUsersInSession()
 		{
-			if (Data.Instance.LicenceInfo.Policies.Events == null)
+			if (Data.Instance.LicenceInfo?.Policies?.Events == null)
 			{
 				m_Logger.Error($"{nameof(NoLimitOnUsersInSession)} - Events object in LicenceInfo->Policies is null");
 				return false;

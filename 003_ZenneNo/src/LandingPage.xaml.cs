@@ -21,12 +21,27 @@ namespace ZenneNo
             m_Logger = LauncherLoggerFactory.GetLogger<LandingPage>();
 
             InitializeComponent();
+
+            Loaded += LandingPage_OnLoaded;
+        }
+
+        /// <summary>
+        /// A stored session goes straight on when its access token is still valid or can be
+        /// refreshed; otherwise the user signs in again.
+        /// </summary>
+        private async void LandingPage_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (Data.Instance.IsOnlineInstallation && Data.Instance.SignedInBefore && await Auth0Handler.Instance.CheckAccessTokenExpiry())
+            {
+                ShowLoadingPage();
+            }
         }
 
         /// <summary>
         /// Signs in through Auth0, then sets the session up as Auth0Handler.RefreshAccessToken does
-        /// with a refreshed token. A cancelled sign-in shows nothing; any other failure shows the
-        /// popup and stays on this page.
+        /// with a refreshed token. A user without an active licence goes on too, to the main page's
+        /// unlicensed sheet, but the session is not stored. A cancelled sign-in shows nothing; any
+        /// other failure shows the popup and stays on this page.
         /// </summary>
         private async void SignInButton_OnClick(object sender, RoutedEventArgs e)
         {
@@ -49,13 +64,15 @@ namespace ZenneNo
 
                 Data.Instance.SetTokenData(loginResult.AccessToken, loginResult.AccessTokenExpiration.ToUniversalTime().ToString(), loginResult.RefreshToken);
 
-                if (!await Data.Instance.SetAccountAndLicenceUsingClaimsAsync(JWTHelper.GetClaimPrincipalFromAccessToken(loginResult.AccessToken)))
+                if (await Data.Instance.SetAccountAndLicenceUsingClaimsAsync(JWTHelper.GetClaimPrincipalFromAccessToken(loginResult.AccessToken)))
                 {
-                    Data.Instance.ShowPopup("Your edify account or licence couldn't be set up.\nContact support for details.");
+                    Data.Instance.StoreSignInData();
+                }
+                else if (Data.Instance.IsLicenced)
+                {
+                    Data.Instance.ShowPopup("Your edify account couldn't be set up.\nContact support for details.");
                     return;
                 }
-
-                Data.Instance.StoreSignInData();
 
                 ShowLoadingPage();
             }

@@ -507,8 +507,8 @@ namespace ZenneNo
 
         private static bool NoLimitOnLessonUpload()
         {
-            // Missing lesson policies count as limited, so this returns false.
-            if(Data.Instance.LicenceInfo.Policies.Lessons == null)
+            // A missing licence or missing lesson policies count as limited, so this returns false.
+            if(Data.Instance.LicenceInfo?.Policies?.Lessons == null)
             {
                 m_Logger.Error("NoLimitOnLessonUpload - Lessons object in LicenceInfo->Policies is null");
                 return false;

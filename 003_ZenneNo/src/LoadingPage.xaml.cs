@@ -67,8 +67,16 @@ namespace ZenneNo
             }
         }
 
+        /// <summary>
+        /// The lessons may have finished loading before this page opened, and then no finished
+        /// event is coming: move on at once.
+        /// </summary>
         private void OnOpen()
         {
+            if (!Data.Instance.ImagesLoading)
+            {
+                Data_OnLessonImagesSetupFinished();
+            }
         }
 
         private void OnClose()

@@ -63,6 +63,22 @@ namespace ZenneNo.Tests
             Assert.Contains(reason, error.Message);
         }
 
+        /// <summary>
+        /// The file the launcher ships and loads first: it must load, and the upload limit text
+        /// must hold the placeholders that Project.CanUploadLesson fills in.
+        /// </summary>
+        [Fact]
+        public void TheLaunchersEnglishFileLoads()
+        {
+            var controller = new LocalisationController();
+            controller.DeserialiseJsonFile(Path.Combine(AppContext.BaseDirectory, "Localisation", "localisation-en-GB.json"));
+
+            string warning = controller.ReturnLocalisationValues("Launcher_LessonUploadThresholdReachedWarning").value;
+            Assert.All(new[] { "$X", "$Y", "$Z" }, placeholder => Assert.Contains(placeholder, warning));
+            Assert.Contains("$X", controller.ReturnLocalisationValues("Launcher_Session_InviteLimitMessage").value);
+            Assert.Contains("{0}", controller.ReturnLocalisationValues("Launcher_Main_Greeting").value);
+        }
+
         [Fact]
         public void AMissingFileIsRefused()
         {
