@@ -61,16 +61,16 @@ namespace ZenneNo
         /// Downloads the file to the temporary folder.
         /// </summary>
         /// <param name="filename">Filename of the file to download</param>
-        /// <param name="localFileNameLocation">Filename used in the local system. This is needed as the avatar server returns some other filename</param>
+        /// <param name="localFileName">Filename used in the local system. This is needed as the avatar server returns some other filename</param>
         /// <param name="progressHandler">Handler to monitor the download progress</param>
         /// <returns>Response from the server</returns>
-        public async Task<AzureResponse> DownloadFile(Uri baseUrl, string fileToken, string filename, string localFileNameLocation, Action<float> progressHandler = null)
+        public async Task<AzureResponse> DownloadFile(Uri baseUrl, string fileToken, string filename, string localFileName, Action<float> progressHandler = null)
         {
             AzureResponse response = CacheRequiredProperties(baseUrl, fileToken, filename);
             if (!response.Success)
                 return response;
 
-            return await Download(localFileNameLocation, progressHandler);
+            return await Download(localFileName, progressHandler);
         }
 
         /// <summary>

@@ -680,7 +680,7 @@ namespace ZenneNo
 					// The blob path is rebuilt from the file name alone and ignores any folders in
 					// the thumbnail URI.
 					var blobStoragePath = "thumbnails/" + localFileName;
-					var downloadResponse = await m_AzureHandler.DownloadFile(azureFileToken.BaseUrl, azureFileToken.SasToken, blobStoragePath, localFileNameLocation: localFileName);
+					var downloadResponse = await m_AzureHandler.DownloadFile(azureFileToken.BaseUrl, azureFileToken.SasToken, blobStoragePath, localFileName: localFileName);
 
 					if (!downloadResponse.Success)
 					{
