@@ -233,11 +233,18 @@ namespace PublicApi
             }));
         }
 
-        /// <summary>
-        /// Runs then on the lesson with the share id, for a signed-in caller; when ownerAction is
-        /// given, only the uploader may do it.
-        /// </summary>
         private static IResult WithLesson(HttpRequest request, Store store, string id, string ownerAction, Func<StoredLesson, IResult> then)
+        {
+            return WithItem(request, store, store.Lessons, id, $"No lesson has the share id {id}.", lesson => lesson.UploadedBy,
+                $"Only the uploader may {ownerAction} a lesson.", ownerAction != null, (lesson, account) => then(lesson));
+        }
+
+        /// <summary>
+        /// Runs then on the item with the id, for a signed-in caller; when onlyOwner is set, only
+        /// the account that ownerOf names may do it.
+        /// </summary>
+        private static IResult WithItem<T>(HttpRequest request, Store store, Dictionary<Guid, T> items, string id, string missing,
+            Func<T, string> ownerOf, string notOwner, bool onlyOwner, Func<T, SeedAccount, IResult> then)
         {
             SeedAccount account = Caller(request, store);
             if (account == null)
@@ -246,15 +253,15 @@ namespace PublicApi
             }
             lock (store.Lock)
             {
-                if (!Guid.TryParse(id, out Guid shareId) || !store.Lessons.TryGetValue(shareId, out StoredLesson lesson))
+                if (!Guid.TryParse(id, out Guid key) || !items.TryGetValue(key, out T item))
                 {
-                    return Fail(StatusCodes.Status404NotFound, $"No lesson has the share id {id}.");
+                    return Fail(StatusCodes.Status404NotFound, missing);
                 }
-                if (ownerAction != null && !string.Equals(lesson.UploadedBy, account.Email, StringComparison.OrdinalIgnoreCase))
+                if (onlyOwner && !string.Equals(ownerOf(item), account.Email, StringComparison.OrdinalIgnoreCase))
                 {
-                    return Fail(StatusCodes.Status403Forbidden, $"Only the uploader may {ownerAction} a lesson.");
+                    return Fail(StatusCodes.Status403Forbidden, notOwner);
                 }
-                return then(lesson);
+                return then(item, account);
             }
         }
 
@@ -381,29 +388,10 @@ namespace PublicApi
         }
 
 
-        /// <summary>
-        /// Runs then on the event with the id, for a signed-in caller; when hostAction is given,
-        /// only the host may do it.
-        /// </summary>
         private static IResult WithEvent(HttpRequest request, Store store, string id, string hostAction, Func<StoredEvent, SeedAccount, IResult> then)
         {
-            SeedAccount account = Caller(request, store);
-            if (account == null)
-            {
-                return NotSignedIn();
-            }
-            lock (store.Lock)
-            {
-                if (!Guid.TryParse(id, out Guid eventId) || !store.Events.TryGetValue(eventId, out StoredEvent ev))
-                {
-                    return Fail(StatusCodes.Status404NotFound, $"No event has the id {id}.");
-                }
-                if (hostAction != null && !string.Equals(ev.Host, account.Email, StringComparison.OrdinalIgnoreCase))
-                {
-                    return Fail(StatusCodes.Status403Forbidden, $"Only the host may {hostAction} an event.");
-                }
-                return then(ev, account);
-            }
+            return WithItem(request, store, store.Events, id, $"No event has the id {id}.", ev => ev.Host,
+                $"Only the host may {hostAction} an event.", hostAction != null, then);
         }
 
         #endregion
