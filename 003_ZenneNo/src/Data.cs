@@ -465,12 +465,12 @@ namespace ZenneNo
             if (!ZenneNo.Shared.Data.LauncherSettings.IsOfflineInstallation())
             {
                 newData.RefreshHomePage();
+
+                // Start pulling down lessons; an offline installation has no web applications
+                LoadLessons(newData);
             }
 
-            // Start pulling down lessons
             newData.ImagesLoading = true;
-
-            LoadLessons(newData);
 
             newData.m_Logger.Information($"{nameof(Data)} - Data initialized");
             return newData;

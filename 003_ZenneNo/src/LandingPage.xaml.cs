@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using IdentityModel.OidcClient;
@@ -27,20 +28,20 @@ namespace ZenneNo
 
         /// <summary>
         /// A stored session goes straight on when its access token is still valid or can be
-        /// refreshed; otherwise the user signs in again.
+        /// refreshed, and its account is set up as a sign-in sets it up; otherwise the user signs
+        /// in again.
         /// </summary>
         private async void LandingPage_OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (Data.Instance.IsOnlineInstallation && Data.Instance.SignedInBefore && await Auth0Handler.Instance.CheckAccessTokenExpiry())
+            if (Data.Instance.IsOnlineInstallation && Data.Instance.SignedInBefore && await Auth0Handler.Instance.CheckAccessTokenExpiry()
+                && await SetUpAccountAsync())
             {
                 ShowLoadingPage();
             }
         }
 
         /// <summary>
-        /// Signs in through Auth0, then sets the session up as Auth0Handler.RefreshAccessToken does
-        /// with a refreshed token. A user without an active licence goes on too, to the main page's
-        /// unlicensed sheet, but the session is not stored. A cancelled sign-in shows nothing; any
+        /// Signs in through Auth0, then sets the session up. A cancelled sign-in shows nothing; any
         /// other failure shows the popup and stays on this page.
         /// </summary>
         private async void SignInButton_OnClick(object sender, RoutedEventArgs e)
@@ -64,17 +65,10 @@ namespace ZenneNo
 
                 Data.Instance.SetTokenData(loginResult.AccessToken, loginResult.AccessTokenExpiration.ToUniversalTime().ToString(), loginResult.RefreshToken);
 
-                if (await Data.Instance.SetAccountAndLicenceUsingClaimsAsync(JWTHelper.GetClaimPrincipalFromAccessToken(loginResult.AccessToken)))
+                if (await SetUpAccountAsync())
                 {
-                    Data.Instance.StoreSignInData();
+                    ShowLoadingPage();
                 }
-                else if (Data.Instance.IsLicenced)
-                {
-                    Data.Instance.ShowPopup("Your edify account couldn't be set up.\nContact support for details.");
-                    return;
-                }
-
-                ShowLoadingPage();
             }
             catch (Exception error)
             {
@@ -85,6 +79,27 @@ namespace ZenneNo
             {
                 SignInButton.IsEnabled = true;
             }
+        }
+
+        /// <summary>
+        /// Sets the account and licence up from the current access token, as
+        /// Auth0Handler.RefreshAccessToken does with a refreshed token, and stores the session. A
+        /// user without an active licence goes on too, to the main page's unlicensed sheet, but
+        /// the session is not stored. Any other failure shows the popup and gives false.
+        /// </summary>
+        private async Task<bool> SetUpAccountAsync()
+        {
+            if (await Data.Instance.SetAccountAndLicenceUsingClaimsAsync(JWTHelper.GetClaimPrincipalFromAccessToken(Data.Instance.AccessToken)))
+            {
+                Data.Instance.StoreSignInData();
+            }
+            else if (Data.Instance.IsLicenced)
+            {
+                Data.Instance.ShowPopup("Your edify account couldn't be set up.\nContact support for details.");
+                return false;
+            }
+
+            return true;
         }
 
         private void ShowLoadingPage()

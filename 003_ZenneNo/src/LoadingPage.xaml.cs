@@ -25,6 +25,12 @@ namespace ZenneNo
         private void LoadingPage_OnLoaded(object sender, RoutedEventArgs e)
         {
             SubscribeEvents();
+
+            // The page may have been opened before it loaded and subscribed
+            if (PagesManager.Instance.CurrentPage == PageType.InitLoading)
+            {
+                OnOpen();
+            }
         }
 
         private void LandingWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
