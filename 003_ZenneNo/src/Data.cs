@@ -413,8 +413,8 @@ namespace ZenneNo
 
             try
             {
-                CreateNewProjectCommand = new DelegateCommand(CreateNewProject);
-                OpenLessonCreatorCommand = new DelegateCommand(OpenLessonCreator);
+                CreateNewProjectCommand = new DelegateCommand(CreateNewProject, CanCreateNewProject);
+                OpenLessonCreatorCommand = new DelegateCommand(OpenLessonCreator, CanOpenLessonCreator);
                 ExitAppCommand = new DelegateCommand(ExitApp);
 
                 // A failure while restoring the stored user is logged. The constructor still

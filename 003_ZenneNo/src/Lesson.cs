@@ -444,7 +444,7 @@ namespace ZenneNo
 
         public bool CanUpdate(object param)
         {
-            return HasUpdate && !IsUpdating;
+            return (HasUpdate || CanInstall) && !IsUpdating;
         }
 
         public bool CanCancel(object param)

@@ -533,7 +533,7 @@ namespace ZenneNo
             SyncSheet(SharedToggle, OrganisationSharedTitle);
             SyncSheet(SharedToggle, OrganisationSharedView);
             SyncSheet(SharedToggle, PublicSharedTitle);
-            SyncSheet(SharedToggle, PublicSharedView);
+            SyncSheet(PublicToggle.IsChecked.Value ? PublicToggle : SharedToggle, PublicSharedView);
 
             // Leaving the shared view clears the typed code and hides the shared messages.
             if (!SharedToggle.IsChecked.Value)

@@ -13,7 +13,7 @@ namespace ZenneNo.Shared
 
         NotShared = Not_Uploaded_Yet,
         None = Not_Uploaded_Yet,
-        Owner = Uploaded_Ready_To_Share,
+        Owner = Uploaded_Shared_Org,
         Unlisted = Uploaded_Ready_To_Share,
         Users = Uploaded_Ready_To_Share,
         Organisation = Uploaded_Shared_Org,
