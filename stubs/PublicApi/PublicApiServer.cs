@@ -334,9 +334,10 @@ namespace PublicApi
         }
 
         /// <summary>
-        /// Copies the body into the event. Co-hosts and participants that have no account are left
-        /// out as unregistered; those of another organisation are left out of a private event as
-        /// access denied.
+        /// Copies the body into the event; what the body leaves out (null, a default date or a zero
+        /// cap) stays as it is. Co-hosts and participants that have no account are left out as
+        /// unregistered; those of another organisation are left out of a private event as access
+        /// denied.
         /// </summary>
         private static object Apply(Store store, StoredEvent ev, EventBody body, SeedAccount caller)
         {
@@ -367,18 +368,18 @@ namespace PublicApi
             }
 
             ev.IsPublic = isPublic;
-            ev.Title = body.Title;
-            ev.Description = body.Description;
+            ev.Title = body.Title ?? ev.Title;
+            ev.Description = body.Description ?? ev.Description;
             ev.Thumbnail = body.Thumbnail ?? ev.Thumbnail;
-            ev.StartDate = body.StartDate;
-            ev.EndDate = body.EndDate;
+            ev.StartDate = body.StartDate == default ? ev.StartDate : body.StartDate;
+            ev.EndDate = body.EndDate == default ? ev.EndDate : body.EndDate;
             ev.ShareId = body.ShareId ?? ev.ShareId ?? Convert.ToHexString(RandomNumberGenerator.GetBytes(4));
-            ev.Categories = body.Categories ?? Array.Empty<string>();
-            ev.Tags = body.Tags ?? Array.Empty<string>();
-            ev.MaxAttendies = body.MaxAttendies;
+            ev.Categories = body.Categories ?? ev.Categories ?? Array.Empty<string>();
+            ev.Tags = body.Tags ?? ev.Tags ?? Array.Empty<string>();
+            ev.MaxAttendies = body.MaxAttendies == 0 ? ev.MaxAttendies : body.MaxAttendies;
             ev.Host = host.Email;
-            ev.CoHosts = Admit(body.CoHosts);
-            ev.Participants = Admit(body.Participants);
+            ev.CoHosts = body.CoHosts == null ? ev.CoHosts ?? Array.Empty<string>() : Admit(body.CoHosts);
+            ev.Participants = body.Participants == null ? ev.Participants ?? Array.Empty<string>() : Admit(body.Participants);
             return new { EventId = ev.EventId.ToString(), UnregisteredAccounts = unregistered.ToArray(), AccessDeniedAccounts = denied.ToArray() };
         }
 
