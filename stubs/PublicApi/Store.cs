@@ -1,6 +1,7 @@
 // Stand-in for the public web API: the in-memory store behind PublicApiServer. Accounts, licence
 // types and applications come from the seed file it is started with; lessons, events, tokens and
 // settings live in memory until it stops.
+using System.Buffers.Text;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -124,11 +125,40 @@ namespace PublicApi
             return token;
         }
 
+        /// <summary>
+        /// The account of a token that login handed out, else the seed account named by the email
+        /// claim of a JWT (the access token the launcher signs in with), else null.
+        /// </summary>
         public SeedAccount AccountForToken(string token)
         {
             lock (m_Lock)
             {
-                return token != null && m_Tokens.TryGetValue(token, out SeedAccount account) ? account : null;
+                if (token != null && m_Tokens.TryGetValue(token, out SeedAccount account))
+                {
+                    return account;
+                }
+            }
+            return FindAccount(EmailClaim(token));
+        }
+
+        /// <summary>
+        /// The email claim of a JWT's payload, or null when the token is no JWT or has none.
+        /// </summary>
+        private static string EmailClaim(string token)
+        {
+            string[] parts = token?.Split('.');
+            if (parts == null || parts.Length != 3)
+            {
+                return null;
+            }
+            try
+            {
+                // The payload alone is read: the signature is not checked.
+                return (string)JsonNode.Parse(Base64Url.DecodeFromChars(parts[1]))?["email"];
+            }
+            catch (Exception error) when (error is FormatException || error is JsonException || error is InvalidOperationException)
+            {
+                return null;
             }
         }
 
