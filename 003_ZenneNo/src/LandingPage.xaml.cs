@@ -28,13 +28,15 @@ namespace ZenneNo
 
         /// <summary>
         /// A stored session goes straight on when its access token is still valid or can be
-        /// refreshed, and its account is set up as a sign-in sets it up; otherwise the user signs
-        /// in again.
+        /// refreshed, and its account is set up as a sign-in sets it up (a refresh has done that
+        /// already with the new token); otherwise the user signs in again.
         /// </summary>
         private async void LandingPage_OnLoaded(object sender, RoutedEventArgs e)
         {
+            string storedAccessToken = Data.Instance.AccessToken;
+
             if (Data.Instance.IsOnlineInstallation && Data.Instance.SignedInBefore && await Auth0Handler.Instance.CheckAccessTokenExpiry()
-                && await SetUpAccountAsync())
+                && (Data.Instance.AccessToken != storedAccessToken || await SetUpAccountAsync()))
             {
                 ShowLoadingPage();
             }
