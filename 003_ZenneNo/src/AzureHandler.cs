@@ -128,6 +128,8 @@ namespace ZenneNo
                 DataLakeFileClient fileClient = directoryClient.GetFileClient(m_FileName);
                 using (var fileStream = new System.IO.FileStream(pathOfUploadFile, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
+                    // Progress can be reported after the stream is disposed, so its length is read now
+                    float fileLength = fileStream.Length;
                     m_CancellationSource = new CancellationTokenSource();
 
                     CancellationToken cancellationToken = m_CancellationSource.Token;
@@ -138,7 +140,7 @@ namespace ZenneNo
 
                     var uploadProgress = new Progress<long>(delegate (long bytes)
                     {
-                        progressHandler?.Invoke((((float)bytes / (float)fileStream.Length) * 100.0f) - 1f);
+                        progressHandler?.Invoke((((float)bytes / fileLength) * 100.0f) - 1f);
                     });
 
                     var transferOptions = new StorageTransferOptions
@@ -158,6 +160,14 @@ namespace ZenneNo
             catch (WebException ex)
             {
                 return DealWithException( ex);
+            }
+            catch (Exception ex)
+            {
+                // The storage client throws its own exceptions, and a cancel throws one too
+                m_Logger.Error($"{nameof(Upload)} - {ex}");
+                Cleanup();
+
+                return new AzureResponse() { Success = false, StatusCode = ex is RequestFailedException failed ? (HttpStatusCode)failed.Status : HttpStatusCode.NoContent };
             }
         }
 

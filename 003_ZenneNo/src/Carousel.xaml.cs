@@ -301,6 +301,10 @@ namespace ZenneNo
 
 		private void ClickTimerIntervalHandler(object sender, EventArgs e)
 		{
+			// A slide still running takes the pending target at a later tick
+			if (m_IsTransitioning)
+				return;
+
 			m_CheckForClickRepeat = false;
 			m_ClickTimer.Stop();
 

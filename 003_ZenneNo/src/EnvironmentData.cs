@@ -55,7 +55,7 @@ namespace ZenneNo
             for (int i = 0; i < envListCount; i++)
             {
                 string env = envionmentsList[i];
-                AssetBundleSet environment = m_AllAvailableEnvironments.AssetBundleSets.FirstOrDefault(x => x.DisplayName == env);
+                AssetBundleSet environment = m_AllAvailableEnvironments?.AssetBundleSets.FirstOrDefault(x => x.DisplayName == env);
                 if (environment == null)
                 {
                     m_Logger.Warning($"{nameof(DownloadRequiredEnvironments)} - Environment not available : {env}");
@@ -69,6 +69,13 @@ namespace ZenneNo
                 {
                     helper.NumOfRequesters++;
                     m_DownloadingEnvironments[environment] = helper;
+
+                    // The files are there only once the other requester's download has ended
+                    while (m_DownloadingEnvironments.ContainsKey(environment))
+                        await Task.Delay(500);
+
+                    if (!m_DownloadedEnvironments.Contains(environment))
+                        return m_CancelProcesses ? ReturnTypes.Cancelled : ReturnTypes.Failed;
                 }
                 else
                 {
@@ -258,7 +265,9 @@ namespace ZenneNo
             if (!File.Exists(fullPath))
             {
 
-                string downloadURL = set.BaseUrl + set.Config;
+                // A custom environment's Config holds its local path, so only the file name is
+                // taken for the URL
+                string downloadURL = set.BaseUrl + Path.GetFileName(set.Config);
                 ReturnTypes result = await DownloadFile(downloadURL, set.Config, fullPath, cancellationSource, (progress) =>
                 {
                     progressHandler(maxProgressPrevIteration + (progress / 2));   //It gets 50 out of 100
@@ -283,7 +292,7 @@ namespace ZenneNo
             string fileFullPath = Path.Combine(downloadDir, set.AssetBundle);
             if (!File.Exists(fileFullPath))
             {
-                string downloadURL = set.BaseUrl + set.AssetBundle;
+                string downloadURL = set.BaseUrl + Path.GetFileName(set.AssetBundle);
 
                 ReturnTypes result = await DownloadFile(downloadURL, set.AssetBundle, fileFullPath, cancellationSource, (progress) =>
                 {

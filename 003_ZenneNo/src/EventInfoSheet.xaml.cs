@@ -869,7 +869,7 @@ namespace ZenneNo
                     var data = lesson.Value;
 
                     string lessonShareIdString = data.ShareId.ToString();
-                    if (localProjects.FirstOrDefault(x => x.Info.ShareID == lessonShareIdString) == null)
+                    if (localProjects.FirstOrDefault(x => x.Info?.ShareID == lessonShareIdString) == null)
                     {
                         Lessons.Add(new EventLesson(lessonShareIdString, data.Name, data.IsPublic));
                     }
@@ -1225,12 +1225,15 @@ namespace ZenneNo
         /// Only the time of day of CurrentStartTime and CurrentEndTime counts, because their date
         /// part is always today's. The start is placed on the selected day, read as local time and
         /// converted to UTC. The end is that start plus the gap between the two times. Example:
-        /// 9:00 to 10:30 gives a 1.5 hour event.
+        /// 9:00 to 10:30 gives a 1.5 hour event. An end at the next midnight has a time of day of
+        /// zero, so a day is added to its gap: 23:00 to 24:00 gives 1 hour.
         /// </summary>
         private void GetStartEndTimes(out DateTime start, out DateTime end)
         {
             DateTime day = new DateTime(CurrentYear, CurrentMonth, CurrentDay);
             TimeSpan duration = CurrentEndTime.TimeOfDay - CurrentStartTime.TimeOfDay;
+            if (duration < TimeSpan.Zero)
+                duration += TimeSpan.FromDays(1);
             DateTime time = new DateTime(day.Year, day.Month, day.Day, CurrentStartTime.Hour, CurrentStartTime.Minute, CurrentStartTime.Second);
 
             start = time.ToUniversalTime();

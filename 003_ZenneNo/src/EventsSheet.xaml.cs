@@ -264,7 +264,8 @@ namespace ZenneNo
             // Index 0 must stay "Any" for the SelectedIndex > 0 check to mean "no tag".
             tags.Add("Any");
 
-            foreach ( Event e in VisibleEvents )
+            // Every upcoming event gives its tags, so choosing a tag doesn't hide the others
+            foreach ( Event e in EventsHandler.EventsList.Where(x => !x.IsPast) )
             {
                 foreach ( Tag tag in e.Tags )
                 {

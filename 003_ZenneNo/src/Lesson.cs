@@ -468,9 +468,9 @@ namespace ZenneNo
             {
                 m_Logger.Information("Run - Run Lesson " + Title);
 
-                // Online installations pass the token as "/jwt <token>". Everything else gets an
-                // empty argument.
-                string tokenArg = Data.Instance.IsOnlineInstallation && (!Data.IsContentCreatorLesson(AppData.Id) || !Data.IsEdifyHubLesson(AppData.Id))
+                // Online installations pass the token as "/jwt <token>", except to the content
+                // creator and the hub. Everything else gets an empty argument.
+                string tokenArg = Data.Instance.IsOnlineInstallation && !Data.IsContentCreatorLesson(AppData.Id) && !Data.IsEdifyHubLesson(AppData.Id)
                     ? "/jwt " + Data.Instance.AccessToken
                     : string.Empty;
 
@@ -504,7 +504,9 @@ namespace ZenneNo
 
             if (uninstaller != null)
             {
-                uninstaller.WaitForExit();
+                // The wait runs off the UI thread, so the window stays responsive
+                await Task.Run(() => uninstaller.WaitForExit());
+                uninstaller.Dispose();
 
                 m_Logger.Information($"DeleteLocally - Lesson {AppData.AppDisplayName} deleted");
                 // The lesson is marked uninstalled before the rescan of installed lessons.

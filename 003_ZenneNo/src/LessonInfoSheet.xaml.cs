@@ -89,9 +89,12 @@ namespace ZenneNo
             UpdateManager.OnInternetConnectionError += InternetConnectionErrorHandler;
 
             PagesManager.Instance.OnChangePage += OnPageOpened;
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~LessonInfoSheet()
+        private void OnWindowClosed(object sender, System.EventArgs e)
         {
             Data.Instance.LessonInfoDisplayRequested -= UpdateLessonInfo;
 

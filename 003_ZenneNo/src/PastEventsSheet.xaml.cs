@@ -256,7 +256,8 @@ namespace ZenneNo
             // Must stay first so that index 0 keeps meaning "no tag filter".
             tags.Add("Any");
 
-            foreach ( Event e in VisibleEvents )
+            // Every past event gives its tags, so choosing a tag doesn't hide the others
+            foreach ( Event e in EventsHandler.EventsList.Where(x => x.IsPast) )
             {
                 foreach ( Tag tag in e.Tags )
                 {

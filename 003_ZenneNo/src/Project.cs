@@ -74,6 +74,8 @@ namespace ZenneNo
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLoaded)));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanUploadVisibility)));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanShareVisibility)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanSelectVisibility)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanFavouriteVisibility)));
                 }
             }
         }
@@ -360,7 +362,7 @@ namespace ZenneNo
             // Hidden rather than Collapsed keeps the button's space, so tiles keep the same
             // layout. The setters of these visibility properties discard the assigned value;
             // assigning only makes bindings re-read the getter.
-            get => IsNotLoaded || !IsLocallyAvailable ? Visibility.Hidden : Visibility.Visible;
+            get => IsNotLoaded || !IsLocallyAvailable || PagesManager.Instance.CurrentPage != PageType.MyLibrary ? Visibility.Hidden : Visibility.Visible;
             set => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanSelectVisibility)));
         }
         public Visibility CanFavouriteVisibility
@@ -897,6 +899,14 @@ namespace ZenneNo
                 catch (Exception e)
                 {
                     m_Logger.Error($"{nameof(Upload_UploadLessonFile)} - Error in thread {e}");
+                    // The metadata step has created the remote lesson, so this is undone as the
+                    // upload's other failures are.
+                    Application.Current.Dispatcher.Invoke(new Action(async () =>
+                    {
+                        RevertProjectSessionInfo();
+                        await LessonsHandler.DeleteRemoteLesson(response.Data?.ShareId.ToString());
+                        ErrorUploading();
+                    }));
                 }
             });
             m_UploadLessonFileThread.Start(this);
@@ -913,7 +923,7 @@ namespace ZenneNo
             TempFilePath = Path.Combine(tempPath, FileNameWithExtension);
             // File.Open with only a FileMode opens read/write with no sharing. This throws if the
             // teaching app has the lesson open, and the worker thread's catch then logs the
-            // exception.
+            // exception and shows the upload error.
             using (FileStream SourceStream = File.Open(FilePath, FileMode.Open))
             {
                 using (FileStream DestinationStream = File.Create(TempFilePath))
@@ -1156,6 +1166,7 @@ namespace ZenneNo
                     bool success = await SetSessionInfo(shareId, shareScope);
                     if (!success)
                     {
+                        RemoveFromProcessingList();
                         Data.Instance.ShowPopup(LocalisationManager.Instance.Translate("Launcher_Lesson_ErrorUpdatingLesson"), null);
                         return;
                     }
@@ -1169,6 +1180,7 @@ namespace ZenneNo
                     if (!response.Success)
                     {
                         await SetSessionInfo(shareId, project.Info.ShareScope);
+                        RemoveFromProcessingList();
                         Data.Instance.ShowPopup(LocalisationManager.Instance.Translate("Launcher_Lesson_ErrorUpdatingLesson") ?? "", null);
                         return;
                     }

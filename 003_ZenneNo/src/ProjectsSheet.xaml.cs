@@ -202,7 +202,7 @@ namespace ZenneNo
             }
             else if(Data.Instance.ShowExemplarProjectsMessage)
             {
-                DynamicNoLessonsBar.Visibility = Visibility.Visible;
+                DynamicNoProjectsBar.Visibility = Visibility.Visible;
             }
 
             Refresh();

@@ -152,7 +152,7 @@ namespace ZenneNo.Localisation
                 }
 
                 // This is set before the download is awaited, so a second request for the same
-                // code made during the download returns early.
+                // code made during the download returns early. A failed download clears it again.
                 m_CurrentLanguage = countryCode;
 
                 m_Logger.Information($"SetLanguage - Downloading localisation file {countryCode}...");
@@ -168,6 +168,7 @@ namespace ZenneNo.Localisation
             catch (Exception ex)
             {
                 m_Logger.Error($"{nameof(SetLanguage)} - Error setting language {countryCode} : {ex}");
+                m_CurrentLanguage = null;
             }
         }
 

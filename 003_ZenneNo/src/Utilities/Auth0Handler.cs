@@ -33,6 +33,8 @@ namespace ZenneNo.Utilities
 
 		private static SemaphoreSlim m_SemaphoreSlim = new SemaphoreSlim(1, 1);
 
+		private static readonly Lazy<Auth0Handler> ms_Instance = new Lazy<Auth0Handler>(LoadAuth0Handler);
+
 		#endregion
 
 		#region Static
@@ -44,7 +46,7 @@ namespace ZenneNo.Utilities
 		{
 			get
 			{
-				return LoadAuth0Handler();
+				return ms_Instance.Value;
 			}
 		}
 

@@ -9,10 +9,10 @@ namespace ZenneNo.Utilities
 {
     public class WebApi
     {
-        private static readonly string m_LoginUrl = "http://members.example/api/MemberApi";
+        private static readonly string m_LoginUrl = "https://members.example/api/MemberApi";
         private static readonly string m_CheckJwtUrl = "https://members.example/umbraco/BackOffice/Api/MemberApi/SimpleDecode/";
         private static readonly string m_AppVersionsUrl = "https://www.vendor.example/umbraco/api/appversion/index";
-        private static readonly string m_ProfileUrl = "http://members.example/api/ProfileApi";
+        private static readonly string m_ProfileUrl = "https://members.example/api/ProfileApi";
 
         public static string Login(string username, string password)
         {
@@ -84,6 +84,7 @@ namespace ZenneNo.Utilities
             httpRequest.Accept = "application/json";
 
             Stream dataStream = request.GetResponse().GetResponseStream();
+            dataStream.Close();
 
             return false;
 
