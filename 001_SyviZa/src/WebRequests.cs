@@ -7,7 +7,8 @@ namespace SyviZa
 {
     /// <summary>
     /// Synchronous and async twins share one pattern. Error responses are deserialized into the
-    /// same type as success responses.
+    /// same type as success responses. A failure with no response, such as an unreachable host,
+    /// throws its WebException to the caller.
     /// </summary>
     internal class WebRequests : IWebRequests
     {
@@ -31,7 +32,7 @@ namespace SyviZa
                 WebResponse webResponse = request.GetResponse();
                 return DeserializeWebResponse<T>(webResponse);
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 // The server's error body is expected in the same JSON shape as a success, so
                 // callers read Success, Message and Errors rather than catching.
@@ -61,7 +62,7 @@ namespace SyviZa
                 WebResponse webResponse = request.GetResponse();
                 return DeserializeWebResponse<T>(webResponse);
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return DeserializeWebResponse<T>(ex.Response);
             }
@@ -107,7 +108,7 @@ namespace SyviZa
                     return JsonConvert.DeserializeObject<O>(responseFromServer);
                 }
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 // Only WebException is caught. JSON parse errors and other exceptions reach the
                 // caller.
@@ -130,7 +131,7 @@ namespace SyviZa
                 WebResponse webResponse = request.GetResponse();
                 return DeserializeWebResponse<T>(webResponse);
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return DeserializeWebResponse<T>(ex.Response);
             }
@@ -173,7 +174,7 @@ namespace SyviZa
                     return JsonConvert.DeserializeObject<O>(responseFromServer);
                 }
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return DeserializeWebResponse<O>(ex.Response);
             }
@@ -195,7 +196,7 @@ namespace SyviZa
                 WebResponse webResponse = await request.GetResponseAsync();
                 return await DeserializeWebResponseAsync<T>(webResponse);
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return await DeserializeWebResponseAsync<T>(ex.Response);
             }
@@ -217,7 +218,7 @@ namespace SyviZa
                 WebResponse webResponse = await request.GetResponseAsync();
                 return await DeserializeWebResponseAsync<T>(webResponse);
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return await DeserializeWebResponseAsync<T>(ex.Response);
             }
@@ -257,7 +258,7 @@ namespace SyviZa
                     return JsonConvert.DeserializeObject<O>(responseFromServer);
                 }
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return await DeserializeWebResponseAsync<O>(ex.Response);
             }
@@ -276,7 +277,7 @@ namespace SyviZa
                 WebResponse webResponse = await request.GetResponseAsync();
                 return await DeserializeWebResponseAsync<T>(webResponse);
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return await DeserializeWebResponseAsync<T>(ex.Response);
             }
@@ -314,7 +315,7 @@ namespace SyviZa
                     return JsonConvert.DeserializeObject<O>(responseFromServer);
                 }
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 return await DeserializeWebResponseAsync<O>(ex.Response);
             }

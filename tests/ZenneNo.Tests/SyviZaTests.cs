@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using SyviZa.AccountSettings;
 using SyviZa.AccountSettings.Data.RequestDtos;
@@ -64,6 +66,19 @@ namespace ZenneNo.Tests
             var account = users.GetAccount("not-a-token");
             Assert.False(account.Success);
             Assert.Null(account.Data);
+        }
+
+        [Fact]
+        public async Task AServerThatCantBeReachedGivesTheNetworkError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var users = new UsersAPI($"http://127.0.0.1:{port}");
+
+            Assert.Throws<WebException>(() => users.GetAccount("a-token"));
+            await Assert.ThrowsAsync<WebException>(() => users.GetAccountAsync("a-token"));
         }
 
         #endregion
