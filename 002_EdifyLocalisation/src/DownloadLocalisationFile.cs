@@ -129,24 +129,29 @@ namespace Edify.Localisation
         /// <param name="downloadLocation">Local path.</param>
         private async Task DownloadFile(string jsonURL, string downloadLocation)
         {
+            Uri URI = new Uri(jsonURL);
+            string downloadFolder = Path.GetDirectoryName(downloadLocation);
+
+            // The target folder is created on demand since WebClient will not create it. A bare
+            // file name has no folder part and lands in the working folder.
+            if(!string.IsNullOrEmpty(downloadFolder) && !Directory.Exists(downloadFolder))
+                Directory.CreateDirectory(downloadFolder);
+
             // Handlers are attached only for the duration of this download so repeated calls do
             // not stack duplicate callbacks on the shared client.
             m_Client.DownloadProgressChanged += Client_DownloadProgressChanged;
             m_Client.DownloadFileCompleted += Client_DownloadFileCompleted;
 
-            Uri URI = new Uri(jsonURL);
-            string downloadFolder = Path.GetDirectoryName(downloadLocation);
-
-            // The target folder is created on demand since WebClient will not create it.
-            if(!Directory.Exists(downloadFolder))
-                Directory.CreateDirectory(downloadFolder);
-
-            await m_Client.DownloadFileTaskAsync(URI, downloadLocation);
-
-            // Reached only on success; if the await throws, the handlers stay attached to the
-            // client.
-            m_Client.DownloadProgressChanged -= Client_DownloadProgressChanged;
-            m_Client.DownloadFileCompleted -= Client_DownloadFileCompleted;
+            try
+            {
+                await m_Client.DownloadFileTaskAsync(URI, downloadLocation);
+            }
+            finally
+            {
+                // Detached whether the download succeeds or throws.
+                m_Client.DownloadProgressChanged -= Client_DownloadProgressChanged;
+                m_Client.DownloadFileCompleted -= Client_DownloadFileCompleted;
+            }
         }
 
         void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

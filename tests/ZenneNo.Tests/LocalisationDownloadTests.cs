@@ -49,8 +49,16 @@ namespace ZenneNo.Tests
         public async Task AMissingRemoteFileIsAnError()
         {
             var controller = new LocalisationController { CloudLocation = m_Api.Url + "/files/localisation" };
+            int completions = 0;
+            controller.DownloadCompleted += success => completions++;
 
             await Assert.ThrowsAsync<Exception>(() => controller.DownloadAndDeserialise("localisation-none.json"));
+
+            // The failed download leaves nothing behind to report the next one twice.
+            m_Api.ServeFile("localisation/localisation-after-error.json", "[{\"key\":\"menu_title\",\"value\":\"Title\",\"rtl\":false}]");
+            completions = 0;
+            await controller.DownloadAndDeserialise("localisation-after-error.json");
+            Assert.Equal(1, completions);
         }
     }
 }
