@@ -95,14 +95,20 @@ namespace ZenneNo
 			m_ClickTimer.Tick += ClickTimerIntervalHandler;
 
 			ChangeStretchMode(m_ImagesStretchMode);
+
+			// The running timers hold the carousel, so they stop when its window closes
+			Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
 		}
 
-		~Carousel()
+		private void OnWindowClosed(object sender, EventArgs e)
 		{
 			SizeChanged -= ResizeMargins;
 
 			m_NavigationTimer.Tick -= NavigationTimerIntervalHandler;
 			m_ClickTimer.Tick -= ClickTimerIntervalHandler;
+
+			m_NavigationTimer.Stop();
+			m_ClickTimer.Stop();
 		}
 
 		public void ChangeStretchMode(Stretch stretch)

@@ -101,10 +101,11 @@ namespace ZenneNo
         public string LessonCreatorVersionNumber { get; set; }
 
         /// <summary>
-        /// This checks only the first character of the version string, so "1.4" and "10.0" pass and
-        /// "2.0" does not. The version is read only after the installed check.
+        /// The major version, the number before the first dot, must be 1 or more, so "1.4", "2.0"
+        /// and "10.0" pass. No recorded version does not. The version is read only after the
+        /// installed check.
         /// </summary>
-        public bool LessonCreatorV1orGreator => LessonCreatorInstalled && LessonCreatorVersionNumber.StartsWith("1");
+        public bool LessonCreatorV1orGreator => LessonCreatorInstalled && int.TryParse(LessonCreatorVersionNumber?.Split('.')[0], out int major) && major >= 1;
 
         #endregion
         

@@ -306,8 +306,11 @@ namespace ZenneNo
 
             m_AzureHandler = new AzureHandler();
             m_LoadingAnimation = new LoadingAnimation(LoadingAnimationImage);
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
-        ~EventInfoSheet()
+        private void OnWindowClosed(object sender, EventArgs e)
         {
             PagesManager.Instance.OnChangePage -= OnPageOpened;
             EventsHandler.OnEventInfoClicked -= OnEditEvent;
@@ -805,10 +808,9 @@ namespace ZenneNo
             ClearImageData();
 
             // Combobox fields
+            // The date lists start at today, so the date is set by value as PopulateDates does
             DateTime today = DateTime.Today;
-            DateInputBox_Day.SelectedIndex = today.Day - 1;
-            DateInputBox_Month.SelectedIndex = today.Month - 1;
-            DateInputBox_Year.SelectedIndex = today.Year - 1;
+            SetCurrentDateToThisDate(today);
             StartTimeSelection.SelectedIndex = 0;
             EndTimeSelection.SelectedIndex = 0;
 

@@ -32,9 +32,12 @@ namespace ZenneNo
             {
                 OnNoLimitUsersInSession();
             }
+
+            // These sources outlive the overlay and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~EventInviteOverlay()
+        private void OnWindowClosed(object sender, EventArgs e)
         {
             EventsHandler.OnEventInviteDisplay -= Show;
             EventsHandler.OnEventInviteHide -= Hide;

@@ -51,8 +51,11 @@ namespace ZenneNo
 
             Data.Instance.EventParticipantsPopupRequest += ShowPopup;
             Data.Instance.EventParticipantsPopupHideRequest += HidePopup;
+
+            // These sources outlive the overlay and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
-        ~EventParticipantsPopup()
+        private void OnWindowClosed(object sender, System.EventArgs e)
         {
             Data.Instance.EventParticipantsPopupRequest -= ShowPopup;
             Data.Instance.EventParticipantsPopupHideRequest -= HidePopup;

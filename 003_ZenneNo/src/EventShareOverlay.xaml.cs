@@ -16,9 +16,12 @@ namespace ZenneNo
 			EventsHandler.OnEventShare += Show;
 
 			m_CopyNotificationStoryboard = (Storyboard)FindResource("CopyNotificationStoryboard");
+
+			// These sources outlive the overlay and hold it, so it leaves them when its window closes
+			Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
 		}
 
-		~EventShareOverlay()
+		private void OnWindowClosed(object sender, System.EventArgs e)
 		{
 			EventsHandler.OnEventShare -= Show;
 		}

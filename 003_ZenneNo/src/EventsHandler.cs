@@ -420,7 +420,7 @@ namespace ZenneNo
 
 		public static void EventSyncRequested()
 		{
-			OnEventSyncRequested.Invoke();
+			OnEventSyncRequested?.Invoke();
 		}
 
 		public static void ParticipantsValuesUpdated(int current, int max)

@@ -58,9 +58,12 @@ namespace ZenneNo
 
             CreateNewEventCommand = new DelegateCommand(OnCreateEvent, null);
             CreateEventButton.Command = CreateNewEventCommand;
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += ( sender, e ) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~EventsSheet ()
+        private void OnWindowClosed ( object sender, EventArgs e )
         {
             PagesManager.Instance.OnChangePage -= OnPageOpened;
             EventsHandler.OnEventsListFetched -= OnEventsListFetched;

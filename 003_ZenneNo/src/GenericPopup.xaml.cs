@@ -61,10 +61,13 @@ namespace ZenneNo
             Data.Instance.PopupRequestRetry += ShowRetryPopup;
             Data.Instance.PopupRequestCustomConfirmation += ShowPopupCustomConfirmation;
             Data.Instance.PopupRequestCustomConfirmationAndTitle += ShowPopupCustomConfirmationAndTitle;
+
+            // These sources outlive the popup and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
 
-        ~GenericPopup()
+        private void OnWindowClosed(object sender, System.EventArgs e)
         {
            Data.Instance.PopupRequestOneButton -= ShowPopupOneButton;
            Data.Instance.PopupRequest -= ShowPopup;
@@ -109,8 +112,9 @@ namespace ZenneNo
 
         public void ShowRetryPopup(string description, ICommand confirmButtonCMD, ICommand cancelButtonCMD)
         {
-            // This does not go through SetTextAndCommands, so the title text and its visibility
-            // stay as the previous popup left them.
+            // This does not go through SetTextAndCommands, so it hides the title a previous popup
+            // may have shown.
+            TitleText.Visibility = Visibility.Collapsed;
             Visibility = Visibility.Visible;
             DescriptionText.Text = description;
             ConfirmCommand = confirmButtonCMD;

@@ -18,9 +18,12 @@ namespace ZenneNo
             InitializeContent();
             PagesManager.Instance.OnChangePage += OnPageOpened;
             this.IsVisibleChanged += HomeSheet_IsVisibleChanged;
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~HomeSheet()
+        private void OnWindowClosed(object sender, System.EventArgs e)
         {
             PagesManager.Instance.OnChangePage -= OnPageOpened;
             this.IsVisibleChanged -= HomeSheet_IsVisibleChanged;

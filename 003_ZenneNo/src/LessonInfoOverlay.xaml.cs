@@ -35,9 +35,12 @@ namespace ZenneNo
             // Looked up after InitializeComponent, which loads the resources; FindResource throws
             // if the key is absent.
             m_CopyNotificationStoryboard = (Storyboard)FindResource("CopyNotificationStoryboard");
+
+            // These sources outlive the overlay and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~LessonInfoOverlay()
+        private void OnWindowClosed(object sender, EventArgs e)
         {
             EventsHandler.OnEventLessonDisplay -= Show;
             EventsHandler.OnEventLessonHide -= Hide;
@@ -45,13 +48,13 @@ namespace ZenneNo
 
         private void Show(Event eventToShow)
         {
-            // Stored before the lookup, so when no project matches, only the stored ID changes and
-            // the overlay stays as it was.
-            m_LessonShareID = eventToShow.ShareID;
-
-            Project proj = Data.Instance.Projects.FirstOrDefault(x => x.Info.ShareID == m_LessonShareID);
+            // When no project matches, the overlay and the stored ID stay as they were, so the
+            // copy button copies the lesson shown.
+            Project proj = Data.Instance.Projects.FirstOrDefault(x => x.Info?.ShareID == eventToShow.ShareID);
             if (proj == null)
                 return;
+
+            m_LessonShareID = eventToShow.ShareID;
 
             TitleText.Text = proj.Info.Title;
             DescriptionText.Text = proj.Info.Description;

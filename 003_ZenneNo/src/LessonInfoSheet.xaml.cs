@@ -280,6 +280,8 @@ namespace ZenneNo
             CommandBinding CancelCommandBinding = new CommandBinding(CancelUpdate, CancelCommand_Executed, CancelCommand_CanExecute);
             CommandBinding BackCommandBinding = new CommandBinding(Back, BackCommand_Executed);
 
+            // The bindings of the lesson shown before are replaced, not added to.
+            CommandBindings.Clear();
             CommandBindings.Add(LaunchCommandBinding);
             CommandBindings.Add(InstallOrUpdateCommandBinding);
             CommandBindings.Add(CancelCommandBinding);
@@ -473,13 +475,14 @@ namespace ZenneNo
         private void InternetConnectionErrorHandler(Lesson obj)
         {
             // The popup appears only when the check confirms there is no connection, but the
-            // download is cancelled either way.
+            // download of the lesson shown is cancelled either way.
             if (UrlHelper.IsConnectedToInternet() == false)
             {
                 Data.Instance.ShowPopup("No internet connection!" + "\n" + "Please check your internet connection and try again.");
             }
 
-            CancelHandler(obj);
+            if (obj == m_App)
+                CancelHandler(obj);
         }
 
         private void LaunchCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -32,9 +32,12 @@ namespace ZenneNo
             m_CopyNotificationStoryboard = (Storyboard)FindResource("CopyNotificationStoryboard");
 
             SetupWarningMessages();
+
+            // These sources outlive the overlay and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~LessonShareOverlay()
+        private void OnWindowClosed(object sender, System.EventArgs e)
         {
             LessonsHandler.OnShareLesson -= Show;
         }

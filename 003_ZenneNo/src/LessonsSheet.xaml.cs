@@ -18,9 +18,12 @@ namespace ZenneNo
             InitialiseCarousel();
 
             PagesManager.Instance.OnChangePage += OnPageOpened;
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~LessonsSheet()
+        private void OnWindowClosed(object sender, System.EventArgs e)
         {
             Carousel.OnDisplayValueChanged -= ImageChanged;
 

@@ -504,6 +504,8 @@ namespace ZenneNo
             ProjectsSheet.Visibility = Visibility.Collapsed;
             LessonsSheet.Visibility = Visibility.Collapsed;
             UpdatesSheet.Visibility = Visibility.Collapsed;
+            EventsSheet.Visibility = Visibility.Collapsed;
+            PastEventsSheet.Visibility = Visibility.Collapsed;
 
             // Toggle appropriate sheet visibilities.
             SyncSheets(false);

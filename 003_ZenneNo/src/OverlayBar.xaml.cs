@@ -43,9 +43,12 @@ namespace ZenneNo
             // Starts hidden with empty text until something is selected.
             ToggleOverlayBar(false);
             UpdateSelectedText();
+
+            // These sources outlive the overlay and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~OverlayBar()
+        private void OnWindowClosed(object sender, EventArgs e)
         {
             LessonsHandler.OnSelectLesson -= LessonsHandler_OnSelectLesson;
             LessonsHandler.OnUnselectLesson -= LessonsHandler_OnUnselectLesson;

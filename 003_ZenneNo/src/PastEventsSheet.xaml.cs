@@ -52,9 +52,12 @@ namespace ZenneNo
             EventsHandler.OnEventAdded += OnEventAdded;
             EventsHandler.OnEventRemoved += OnEventRemoved;
             EventsHandler.OnEventUpdated += OnEventUpdated;
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += ( sender, e ) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
-        ~PastEventsSheet ()
+        private void OnWindowClosed ( object sender, EventArgs e )
         {
             PagesManager.Instance.OnChangePage -= OnPageOpened;
             EventsHandler.OnEventsListFetched -= OnEventsListFetched;

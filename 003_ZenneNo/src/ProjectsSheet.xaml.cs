@@ -50,12 +50,15 @@ namespace ZenneNo
             DynamicNoLessonsBar.Visibility = Visibility.Hidden;
             DynamicNoLessonCreatorBar.Visibility = Visibility.Hidden;
             DynamicNoProjectsBar.Visibility = Visibility.Hidden;
+
+            // These sources outlive the sheet and hold it, so it leaves them when its window closes
+            Loaded += (sender, e) => Window.GetWindow(this).Closed += OnWindowClosed;
         }
 
         /// <summary>
         /// Removing listeners as they aren't being removed upon destruction.
         /// </summary>
-        ~ProjectsSheet()
+        private void OnWindowClosed(object sender, EventArgs e)
         {
             Data.Instance.LibraryUpdateRequested -= LibraryScreenUpdateRequested;
             Data.Instance.ProjectsRefreshed -= RefreshProjects;
@@ -163,8 +166,9 @@ namespace ZenneNo
 
         private void Refresh()
         {
-            // The task isn't awaited, so SyncView runs before the online list has been rebuilt.
-            RefreshDownloadableProjectsAsync();
+            // The task isn't awaited, so SyncView runs before the online list has been rebuilt. A
+            // failure is logged when the task ends.
+            RefreshDownloadableProjectsAsync().ContinueWith(task => m_Logger.Error($"{nameof(RefreshDownloadableProjectsAsync)} - {task.Exception}"), TaskContinuationOptions.OnlyOnFaulted);
             SyncView();
         }
 
@@ -290,7 +294,7 @@ namespace ZenneNo
 
                 // Lessons already present locally are skipped. Matching is exact string equality
                 // on ShareId.ToString(), so local ShareIDs must be stored in that same form.
-                if (localProjects.FirstOrDefault(x => x.Info.ShareID == lessonShareIdString) != null)
+                if (localProjects.FirstOrDefault(x => x.Info?.ShareID == lessonShareIdString) != null)
                 {
                     continue;
                 }

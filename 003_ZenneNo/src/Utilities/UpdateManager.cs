@@ -45,6 +45,8 @@ namespace ZenneNo.Utilities
 				var uri = lesson.AppData.DownloadURL;
 				string destinationFileName = Path.Combine(System.IO.Path.GetTempPath(), uri.Segments.Last());
 
+				// One timer checks every download, so the one before it stops
+				m_InternetCheckTimer?.Stop();
 				m_InternetCheckTimer = new DispatcherTimer();
 				m_InternetCheckTimer.Interval = TimeSpan.FromSeconds(5);
 				m_InternetCheckTimer.Tick += CheckForInternetConnection;
@@ -85,7 +87,7 @@ namespace ZenneNo.Utilities
 			key.CancelAsync();
 		}
 
-		private static void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+		private static async void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
 			var lesson = dictionary[(WebClient)sender];
 
@@ -112,7 +114,8 @@ namespace ZenneNo.Utilities
 
 						if (p != null)
 						{
-							p.WaitForExit();
+							// The wait runs off the UI thread, so the window stays responsive
+							await Task.Run(() => p.WaitForExit());
 
 							m_Logger.Information($"{nameof(Client_DownloadFileCompleted)} -  Process exit code = {p.ExitCode}");
 
@@ -152,6 +155,9 @@ namespace ZenneNo.Utilities
 			var c = (WebClient)sender;
 			c.Dispose();
 			dictionary.Remove(c);
+
+			if (dictionary.Count == 0)
+				m_InternetCheckTimer.Stop();
 		}
 
 		private static void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
