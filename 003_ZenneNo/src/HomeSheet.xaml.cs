@@ -56,7 +56,8 @@ namespace ZenneNo
             {
                 if (Data.IsTeachingAppLesson(lesson))
                 {
-                    // The image source is not set here, so it keeps its previous value.
+                    // The welcome title shows no lesson image, so an earlier lesson's is cleared.
+                    HomeBackgroundImage.Source = null;
                     HomeBackgroundTitle.Text = "Welcome To Edify!";
                     SetLessonCreatorButton(lesson);
                 }

@@ -34,6 +34,7 @@ namespace ZenneNo.Utilities
                 appRegistry.SetValue(applicationDescription, application.Description);
                 appRegistry.SetValue(applicationContentType, application.ContentType);
                 appRegistry.SetValue(applicationSortOrder, application.SortPriority);
+                appRegistry.Close();
 
                 return true;
             }
@@ -82,6 +83,7 @@ namespace ZenneNo.Utilities
                     {
                         newApplication.SortPriority = (int)applicationRoot.GetValue(applicationSortOrder);
                     }
+                    applicationRoot.Close();
                     
                     applicationList.Add(newApplication);
                 }
@@ -91,6 +93,10 @@ namespace ZenneNo.Utilities
             catch
             {
                 // ignored
+            }
+            finally
+            {
+                appRegKey.Close();
             }
 
             return null;
