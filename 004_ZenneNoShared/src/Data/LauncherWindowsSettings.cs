@@ -60,13 +60,13 @@ namespace ZenneNo.Shared.Data
                         app.ReleaseVersion = (string)appInstance.GetValue(ApplicationVersion);
                         app.ExecutablePath = (string)appInstance.GetValue(ApplicationExecutable);
 
-                        // Without a SortOrder value the app keeps SortPriority 0.
-                        if (appInstance.GetValue(ApplicationSortOrder) != null)
+                        // Without a SortOrder value, or with one that isn't a DWORD, the app keeps
+                        // SortPriority 0.
+                        if (appInstance.GetValue(ApplicationSortOrder) is int sortOrder)
                         {
-                            // The cast needs a DWORD value; any other type throws and the catch
-                            // returns an empty list, dropping every app, not just this one.
-                            app.SortPriority = (int)appInstance.GetValue(ApplicationSortOrder);
+                            app.SortPriority = sortOrder;
                         }
+                        appInstance.Close();
 
                         apps.Add(app);
                     }
@@ -76,6 +76,10 @@ namespace ZenneNo.Shared.Data
                 catch
                 {
                     return new List<Application>(); // empty, failed 
+                }
+                finally
+                {
+                    appRegData.Close();
                 }
             }
             else
@@ -111,6 +115,10 @@ namespace ZenneNo.Shared.Data
             {
                 return false;
             }
+            finally
+            {
+                appRegData?.Close();
+            }
         }
 
         public void ClearSigninData()
@@ -121,18 +129,21 @@ namespace ZenneNo.Shared.Data
                 // Remove existing
                 if (appRegData != null)
                 {
-                    // DeleteValue throws if a value is missing, so the first absent one stops the
-                    // rest from being removed.
-                    appRegData.DeleteValue(UserAccessTokenKey);
-                    appRegData.DeleteValue(UserAccessTokenExpiryKey);
-                    appRegData.DeleteValue(UserKey);
-                    appRegData.DeleteValue(UserLicenceKey);
-                    appRegData.DeleteValue(UserRefreshTokenKey);
+                    // A missing value is skipped, so the rest are still removed.
+                    appRegData.DeleteValue(UserAccessTokenKey, false);
+                    appRegData.DeleteValue(UserAccessTokenExpiryKey, false);
+                    appRegData.DeleteValue(UserKey, false);
+                    appRegData.DeleteValue(UserLicenceKey, false);
+                    appRegData.DeleteValue(UserRefreshTokenKey, false);
                 }
             }
             catch
             {
                 // Do nothing just won't delete data 
+            }
+            finally
+            {
+                appRegData?.Close();
             }
         }
 
@@ -140,28 +151,43 @@ namespace ZenneNo.Shared.Data
         {
             // GetValue returns null when the value is absent; the other getters below behave the
             // same.
-            return (string)CreateSubKey(AppRootLauncher).GetValue(UserAccessTokenKey);
+            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
+            {
+                return (string)appRegData.GetValue(UserAccessTokenKey);
+            }
      
         }
 
         public string GetUserRefreshToken()
         {
-            return (string)CreateSubKey(AppRootLauncher).GetValue(UserRefreshTokenKey);
+            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
+            {
+                return (string)appRegData.GetValue(UserRefreshTokenKey);
+            }
           
         }
 
         public string GetAccessTokenExpiry()
         {
-             return (string)CreateSubKey(AppRootLauncher).GetValue(UserAccessTokenExpiryKey);
+            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
+            {
+                return (string)appRegData.GetValue(UserAccessTokenExpiryKey);
+            }
         }
 
         public string GetUser()
         {
-            return (string)CreateSubKey(AppRootLauncher).GetValue(UserKey);
+            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
+            {
+                return (string)appRegData.GetValue(UserKey);
+            }
         }
         public string GetUserLicence()
         {
-            return (string)CreateSubKey(AppRootLauncher).GetValue(UserLicenceKey);
+            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
+            {
+                return (string)appRegData.GetValue(UserLicenceKey);
+            }
         }
 
         public bool SignedInBefore()
@@ -173,6 +199,7 @@ namespace ZenneNo.Shared.Data
             var accessToken = appRegData.GetValue(UserAccessTokenKey);
             var accessTokenExpiry = appRegData.GetValue(UserAccessTokenExpiryKey);
             var refreshToken = appRegData.GetValue(UserRefreshTokenKey);
+            appRegData.Close();
             // True only when all five values are present; their contents are not checked.
             return user != null && licence != null && accessToken != null && accessTokenExpiry != null && refreshToken != null;
         }
@@ -185,6 +212,7 @@ namespace ZenneNo.Shared.Data
             if (appRegData != null)
             {
                 var installationType = appRegData.GetValue(ApplicationOfflineInstall);
+                appRegData.Close();
                 // Only a DWORD equal to 1 counts as offline; an absent value means online.
                 if (installationType != null && (int)installationType == 1)
                 {
