@@ -151,43 +151,28 @@ namespace ZenneNo.Shared.Data
         {
             // GetValue returns null when the value is absent; the other getters below behave the
             // same.
-            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
-            {
-                return (string)appRegData.GetValue(UserAccessTokenKey);
-            }
+            return GetLauncherValue(UserAccessTokenKey);
      
         }
 
         public string GetUserRefreshToken()
         {
-            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
-            {
-                return (string)appRegData.GetValue(UserRefreshTokenKey);
-            }
+            return GetLauncherValue(UserRefreshTokenKey);
           
         }
 
         public string GetAccessTokenExpiry()
         {
-            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
-            {
-                return (string)appRegData.GetValue(UserAccessTokenExpiryKey);
-            }
+            return GetLauncherValue(UserAccessTokenExpiryKey);
         }
 
         public string GetUser()
         {
-            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
-            {
-                return (string)appRegData.GetValue(UserKey);
-            }
+            return GetLauncherValue(UserKey);
         }
         public string GetUserLicence()
         {
-            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
-            {
-                return (string)appRegData.GetValue(UserLicenceKey);
-            }
+            return GetLauncherValue(UserLicenceKey);
         }
 
         public bool SignedInBefore()
@@ -222,6 +207,17 @@ namespace ZenneNo.Shared.Data
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// One value of the sign-in data, read through a key that is closed again.
+        /// </summary>
+        private string GetLauncherValue(string name)
+        {
+            using (RegistryKey appRegData = CreateSubKey(AppRootLauncher))
+            {
+                return (string)appRegData.GetValue(name);
+            }
         }
 
         public RegistryKey CreateSubKey(string path)
