@@ -2,7 +2,10 @@ using SyviZa.Data;
 
 namespace SyviZa.Lessons.Data
 {
-    public partial struct GenericLessonResponse
+    /// <summary>
+    /// Envelope whose payload is a plain string, used by update and delete.
+    /// </summary>
+    public struct GenericLessonResponse
     {
         /// <summary>
         /// Only a string comes back here, not a lesson record.

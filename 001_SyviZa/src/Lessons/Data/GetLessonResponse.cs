@@ -2,7 +2,10 @@ using SyviZa.Data;
 
 namespace SyviZa.Lessons.Data
 {
-    public partial struct GetLessonResponse
+    /// <summary>
+    /// Data is null when the lesson is not returned.
+    /// </summary>
+    public struct GetLessonResponse
     {
         /// <summary>
         /// Null when the lesson was not returned, so check Success first.

@@ -2,7 +2,10 @@ using SyviZa.Data;
 
 namespace SyviZa.Lessons.Data
 {
-    public partial struct GetLessonsResponse
+    /// <summary>
+    /// Each element may be null, so check every entry.
+    /// </summary>
+    public struct GetLessonsResponse
     {
         /// <summary>
         /// The array itself may be null on failure, and its elements are nullable.
