@@ -13,14 +13,12 @@ namespace SyviZa.Applications {
         // Get Applications
 
         public GetApplicationsResponse GetApplications (GetApplicationsQueries queries, string auth0ClientId) {
-            // The query string is built before the URL, and sortBy is always present.
-            string queryString = GenerateQueryString (queries);
-            return m_WebRequests.Get<GetApplicationsResponse> (GenerateWebRequestURL ("applications") + queryString, GetWebRequestHeaders (auth0ClientId));
+            // sortBy is always present in the query string.
+            return m_WebRequests.Get<GetApplicationsResponse> (GenerateWebRequestURL ("applications") + GenerateQueryString (queries), GetWebRequestHeaders (auth0ClientId));
         }
 
         public async Task<GetApplicationsResponse> GetApplicationsAsync (GetApplicationsQueries queries, string auth0ClientId) {
-            string queryString = GenerateQueryString (queries);
-            return await m_WebRequests.GetAsync<GetApplicationsResponse> (GenerateWebRequestURL ("applications") + queryString, GetWebRequestHeaders (auth0ClientId));
+            return await m_WebRequests.GetAsync<GetApplicationsResponse> (GenerateWebRequestURL ("applications") + GenerateQueryString (queries), GetWebRequestHeaders (auth0ClientId));
         }
         /// <summary>
         /// Always sends exactly one header, and its value is the client id as given.

@@ -25,9 +25,7 @@ namespace SyviZa.Events
         /// </summary>
         public GetEventsResponse GetEvents(GetEventsQueries queries, string webToken)
         {
-            string exactQueryString = GenerateQueryString(queries);
-
-            return m_WebRequests.Get<GetEventsResponse>(GenerateCustomURLWithQueries("events", exactQueryString), webToken);
+            return m_WebRequests.Get<GetEventsResponse>(GenerateCustomURLWithQueries("events", GenerateQueryString(queries)), webToken);
         }
 
         public GenericEventResponse DeleteEvent(string eventID, string webToken)
@@ -40,8 +38,7 @@ namespace SyviZa.Events
         {
             // The path id comes from the event body itself, so EventId must be set before
             // updating.
-            string eventIdToString = eventToUpdate.EventId.ToString();
-            return m_WebRequests.Patch<Event, EventResponse>(GenerateCustomURL("event", eventIdToString), eventToUpdate, webToken);
+            return m_WebRequests.Patch<Event, EventResponse>(GenerateCustomURL("event", eventToUpdate.EventId.ToString()), eventToUpdate, webToken);
         }
 
         /// <summary>
@@ -66,9 +63,7 @@ namespace SyviZa.Events
 
         public async Task<GetEventsResponse> GetEventsAsync(GetEventsQueries queries, string webToken)
         {
-            string exactQueryString = GenerateQueryString(queries);
-
-            return await m_WebRequests.GetAsync<GetEventsResponse>(GenerateCustomURLWithQueries("events", exactQueryString), webToken);
+            return await m_WebRequests.GetAsync<GetEventsResponse>(GenerateCustomURLWithQueries("events", GenerateQueryString(queries)), webToken);
         }
 
         public async Task<GenericEventResponse> DeleteEventAsync(string eventID, string webToken)
@@ -78,8 +73,7 @@ namespace SyviZa.Events
 
         public async Task<EventResponse> UpdateEventAsync(Event eventToUpdate, string webToken)
         {
-            string eventIdToString = eventToUpdate.EventId.ToString();
-            return await m_WebRequests.PatchAsync<Event, EventResponse>(GenerateCustomURL("event", eventIdToString), eventToUpdate, webToken);
+            return await m_WebRequests.PatchAsync<Event, EventResponse>(GenerateCustomURL("event", eventToUpdate.EventId.ToString()), eventToUpdate, webToken);
         }
 
         public async Task<CreateThumbnailTokenResponse> CreateThumbnailSASTokenAsync(string eventID, Thumbnail data, string webToken)

@@ -27,10 +27,8 @@ namespace SyviZa.Lessons
         /// Lists use the plural "lessons" endpoint, followed by a query string.
         /// </summary>
         public GetLessonsResponse GetLessons(GetLessonsQueries queries, string webToken)
-        {            
-            string exactQueryString = GenerateQueryString(queries);
-
-            return m_WebRequests.Get<GetLessonsResponse>(GenerateCustomURLWithQueries("lessons", exactQueryString), webToken);
+        {
+            return m_WebRequests.Get<GetLessonsResponse>(GenerateCustomURLWithQueries("lessons", GenerateQueryString(queries)), webToken);
         }
 
         /// <summary>
@@ -63,9 +61,7 @@ namespace SyviZa.Lessons
 
         public async Task<GetLessonsResponse> GetLessonsAsync(GetLessonsQueries queries, string webToken)
         {
-            string exactQueryString = GenerateQueryString(queries);
-
-            return await m_WebRequests.GetAsync<GetLessonsResponse>(GenerateCustomURLWithQueries("lessons", exactQueryString), webToken);
+            return await m_WebRequests.GetAsync<GetLessonsResponse>(GenerateCustomURLWithQueries("lessons", GenerateQueryString(queries)), webToken);
         }
 
         public async Task<GenericLessonResponse> UpdateLessonAsync(string lessonShareId, UpdateLesson updateLesson, string webToken)
