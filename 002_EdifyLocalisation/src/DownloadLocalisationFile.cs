@@ -104,10 +104,7 @@ namespace Edify.Localisation
                 {
                     // Base64 of the raw 16-byte hash matches the encoding Content-MD5 uses, giving
                     // 24 characters.
-                    var hash = Convert.ToBase64String(sourceMD5.ComputeHash(stream));
-                    stream.Close();
-                    sourceMD5.Dispose();
-                    return hash;
+                    return Convert.ToBase64String(sourceMD5.ComputeHash(stream));
                 }
             }
             catch(Exception e)
