@@ -19,7 +19,7 @@ namespace ZenneNo
     /// <summary>
     /// Keeps a local copy of a remote image in step by comparing Base64 MD5 checksums.
     /// </summary>
-    public partial class ImageHelper
+    public class ImageHelper
     {
         private static ILogger m_Logger = LauncherLoggerFactory.GetLogger<ImageHelper>();
 

@@ -13,7 +13,7 @@ using System.Windows.Threading;
 
 namespace ZenneNo.Utilities
 {
-	public partial class UpdateManager
+	public class UpdateManager
 	{
 		private static Dictionary<WebClient, Lesson> dictionary = new Dictionary<WebClient, Lesson>();
 		private static ILogger m_Logger = LauncherLoggerFactory.GetLogger<UpdateManager>();
