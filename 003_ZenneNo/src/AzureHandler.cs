@@ -140,7 +140,7 @@ namespace ZenneNo
 
                     var uploadProgress = new Progress<long>(delegate (long bytes)
                     {
-                        progressHandler?.Invoke((((float)bytes / fileLength) * 100.0f) - 1f);
+                        progressHandler?.Invoke(((bytes / fileLength) * 100.0f) - 1f);
                     });
 
                     var transferOptions = new StorageTransferOptions

@@ -169,9 +169,9 @@ namespace ZenneNo
                 List<string> environments = new List<string>();
                 foreach (ZoneInfo zone in sessionData.ZonesList)
                 {
-                    KeyValuePair<string, List<SessionSerializableObject>> kkvvEnvironment = zone.Items.FirstOrDefault(x => x.Value.Count > 0 && x.Value[0].FileType == FileTypes.AssetBundle);
-                    if (kkvvEnvironment.Key != null && kkvvEnvironment.Key != "" && !environments.Contains(kkvvEnvironment.Key))
-                        environments.Add(kkvvEnvironment.Key);
+                    KeyValuePair<string, List<SessionSerializableObject>> environmentItem = zone.Items.FirstOrDefault(x => x.Value.Count > 0 && x.Value[0].FileType == FileTypes.AssetBundle);
+                    if (environmentItem.Key != null && environmentItem.Key != "" && !environments.Contains(environmentItem.Key))
+                        environments.Add(environmentItem.Key);
                 }
 
                 sessionArchive.Close();

@@ -64,7 +64,7 @@ namespace ZenneNo
 
             // Parsed creation date, shifted to local time and shown in the current culture's short
             // date format.
-            CreatedDate.Text = DateTimeHelper.TryParseDateTime(proj.Info.CreationDate).ToLocalTime().ToShortDateString().ToString();
+            CreatedDate.Text = DateTimeHelper.TryParseDateTime(proj.Info.CreationDate).ToLocalTime().ToShortDateString();
             if (proj.Thumbnail == null)
             {
                 // The default thumbnail arrives through a callback; any exception while assigning

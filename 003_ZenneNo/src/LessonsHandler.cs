@@ -239,7 +239,7 @@ namespace ZenneNo
 
                     string message = LocalisationManager.Instance.Translate("Launcher_Lesson_LessonLockedFileDelete");
 
-                    Data.Instance.ShowPopup(message, (System.Windows.Input.ICommand)null);
+                    Data.Instance.ShowPopup(message, null);
                     return;
                 }
             }
@@ -346,8 +346,7 @@ namespace ZenneNo
             // text.
             try
             {
-                var response = await m_LessonsAPI.UploadLessonAsync(lessonToUpload, Data.Instance.AccessToken);
-                return response;
+                return await m_LessonsAPI.UploadLessonAsync(lessonToUpload, Data.Instance.AccessToken);
             }
             catch (Exception exception)
             {
@@ -371,8 +370,7 @@ namespace ZenneNo
         {
             try
             {
-                var response = await m_LessonsAPI.GetLessonAsync(shareId, Data.Instance.AccessToken);
-                return response;
+                return await m_LessonsAPI.GetLessonAsync(shareId, Data.Instance.AccessToken);
             }
             catch (Exception exception)
             {
@@ -402,8 +400,7 @@ namespace ZenneNo
                 // given.
                 queries.SortBy = "ascending";
 
-                var response = await m_LessonsAPI.GetLessonsAsync(queries, Data.Instance.AccessToken);
-                return response;
+                return await m_LessonsAPI.GetLessonsAsync(queries, Data.Instance.AccessToken);
             }
             catch (Exception exception)
             {
@@ -459,8 +456,7 @@ namespace ZenneNo
         {
             try
             {
-                var response = await m_LessonsAPI.UpdateLessonAsync(shareId, updateLesson, Data.Instance.AccessToken);
-                return response;
+                return await m_LessonsAPI.UpdateLessonAsync(shareId, updateLesson, Data.Instance.AccessToken);
             }
             catch (Exception exception)
             {
@@ -480,8 +476,7 @@ namespace ZenneNo
         {
             try
             {
-                var response = await m_LessonsAPI.DeleteLessonAsync(lessonShareId, Data.Instance.AccessToken);
-                return response;
+                return await m_LessonsAPI.DeleteLessonAsync(lessonShareId, Data.Instance.AccessToken);
             }
             catch (Exception exception)
             {
